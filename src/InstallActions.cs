@@ -75,9 +75,8 @@ namespace ValroDex.Trip.Mgr.Install
 
             foreach (string line in lines)
             {
-                // A line counts as an existing entry whenever its trimmed text begins with the
-                // service name, so longer names with this prefix also stop the append.
-                if (line.TrimStart().StartsWith(servicename))
+                // A line counts as an existing entry when its first field is the service name.
+                if (line.TrimStart().Split((char[])null)[0] == servicename)
                 {
                     add = true;
                     break;

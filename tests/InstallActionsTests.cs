@@ -56,12 +56,16 @@ namespace Tests
         }
 
         [Fact]
-        public void AddChangesNothingWhenTheEntryIsThere()
+        public void AddAppendsOnlyWhenNoEntryHasTheName()
         {
             ServicesFile.Add("http", 8080, "tcp", "again");
 
             Assert.Equal(Previous, File.ReadAllText(services));
             Assert.False(File.Exists(services + ".old"));
+
+            ServicesFile.Add("htt", 8080, "tcp", "prefix");
+
+            Assert.StartsWith("htt ", File.ReadAllLines(services).Last());
         }
 
         [Fact]
