@@ -69,7 +69,7 @@ namespace ValroDex.Trip.Mgr.Install
             if (!File.Exists(filename))
                 throw new Exception("Unable to locate services file - cannot configure pctdbs port!");
 
-            bool add = false;
+            bool found = false;
 
             string[] lines = File.ReadAllLines(filename);
 
@@ -78,12 +78,12 @@ namespace ValroDex.Trip.Mgr.Install
                 // A line counts as an existing entry when its first field is the service name.
                 if (line.TrimStart().Split((char[])null)[0] == servicename)
                 {
-                    add = true;
+                    found = true;
                     break;
                 }
             }
 
-            if (!add)
+            if (!found)
             {
                 List<string> newlines = new List<string>(lines.Length + 1);
 
