@@ -5,7 +5,6 @@ using System.Configuration.Install;
 using System.Collections;
 using System.IO;
 using System.Security.Principal;
-using ValroDex.Trip.Mgr.Install;
 using Microsoft.Win32;
 
 namespace ValroDex.Trip.Mgr.Install
