@@ -75,7 +75,7 @@ namespace ValroDex.Trip.Mgr.Install
             foreach (string line in lines)
             {
                 // A line counts as an existing entry when its first field is the service name.
-                if (line.TrimStart().Split((char[])null)[0] == servicename)
+                if (line.TrimStart().Split()[0] == servicename)
                 {
                     found = true;
                     break;
